@@ -45,8 +45,8 @@ namespace UnityEngine {
 		internal Vector3 min => transform.position - transform.localScale / 2;
 		internal Vector3 max => transform.position + transform.localScale / 2;
 
-		internal bool Contains(Vector3 p) => p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
 		internal Vector3 Nearest(Vector3 p) => new Vector3(Math.Clamp(p.x, min.x, max.x), Math.Clamp(p.y, min.y, max.y), Math.Clamp(p.z, min.z, max.z));
+		internal bool Contains(Vector3 p) => Nearest(p).Equals(p);
 	}
 
 	public struct ContactPoint {
