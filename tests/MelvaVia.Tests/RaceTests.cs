@@ -138,6 +138,8 @@ public class RaceTests : IDisposable {
 		Shoot(400, 599, 300);
 		Assert.True(Car.position.z < 30);
 		Assert.Single(Lines("Flag 0"));
+		FlagManager.Instance.StartRace();
+		Assert.True(Field<Transform>(flag, "leftFlag").gameObject.activeSelf && Field<Transform>(flag, "rightFlag").gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -220,7 +222,9 @@ public class RaceTests : IDisposable {
 		var skid = Car.GetComponentInChildren<ParticleSystem>();
 		Frames(1);
 		Assert.True(skid.isEmitting);
-		Shoot(0, 300, 120);
+		Shoot(0, 300, 20);
+		Assert.True(skid.isEmitting && Vector3.Angle(skid.transform.forward, Car.transform.forward) < 10);
+		Frames(100);
 		Assert.True(Car.position.x > 20);
 		Assert.False(skid.isEmitting);
 	}
@@ -269,6 +273,8 @@ public class RaceTests : IDisposable {
 		var first = voices.Play(Clip(10), s => { });
 		voices.Play(Clip(10), s => { });
 		Assert.Same(first, voices.Play(Clip(10), s => { }));
+		RaceScene.Set(voices, "audioSourcePrefab", null);
+		Assert.NotNull(voices.Play(Clip(1), s => { }));
 		var sources = new List<AudioSource> { effects.Play(Clip(10), s => { }) };
 		for (int i = 0; i < 8; i++) {
 			sources.Add(effects.Play(Clip(0.001f), s => { }));

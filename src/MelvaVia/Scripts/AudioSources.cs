@@ -68,8 +68,10 @@ public class AudioSources : MonoBehaviour {
 		src.panStereo = 0f; // middle
 		src.time = 0;
 		src.volume = 0.95f;
-		src.outputAudioMixerGroup = audioSourcePrefab.outputAudioMixerGroup;
-		src.priority = audioSourcePrefab.priority;
+		if (audioSourcePrefab != null) {
+			src.outputAudioMixerGroup = audioSourcePrefab.outputAudioMixerGroup;
+			src.priority = audioSourcePrefab.priority;
+		}
 		modifier(src);
 		src.Play();
 		if (skipIfPlaying) {

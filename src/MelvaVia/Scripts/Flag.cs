@@ -28,6 +28,8 @@ public class Flag : MonoBehaviour {
 
 	public void StartRace() {
 		isChecked = false;
+		leftFlag.gameObject.SetActive(true);
+		rightFlag.gameObject.SetActive(true);
 	}
 
     IEnumerator DelayedDropSound() {

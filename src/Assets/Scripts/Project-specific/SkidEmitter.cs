@@ -20,7 +20,7 @@ public class SkidEmitter : MonoBehaviour {
 				emitter.Play();
 			}
 			transform.position = hit.point + hit.normal* 0.1f;
-			transform.LookAt(transform.forward, hit.normal);
+			transform.LookAt(transform.position + transform.forward, hit.normal);
 		} else {
 			if (emitter.isEmitting) {
 				emitter.Pause();
