@@ -11,9 +11,9 @@ public class SmoothFollow : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		FlagManager.Instance.OnStartRace += new System.Action(()=>{
+		FlagManager.Instance.OnStartRace += ()=>{
 			isStarted = true;
-		});
+		};
 	}
 
 	public void Reset(){
