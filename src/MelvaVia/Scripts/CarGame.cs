@@ -210,18 +210,15 @@ public class CarGame : MonoBehaviour {
 			boost = t - golfcar.position;
 
 			if (isAddingForce) {
-				bool ok = true;
-				if (ok) {
-					if (Vector3.Angle(golfcar.transform.forward, -boost) < 90 && hook2.MoveRetract()) {
-						isAddingForce = false;
-						isReadyToShootHook = true;
-						nextSlowTime = Time.time;
-					}
-					if (Vector3.Distance(golfcar.position, hook2.targetPos) < 3) {
-						isReadyToShootHook = true;
-						hook2.RetractPole();
-						nextSlowTime = Time.time;
-					}
+				if (Vector3.Angle(golfcar.transform.forward, -boost) < 90 && hook2.MoveRetract()) {
+					isAddingForce = false;
+					isReadyToShootHook = true;
+					nextSlowTime = Time.time;
+				}
+				if (Vector3.Distance(golfcar.position, hook2.targetPos) < 3) {
+					isReadyToShootHook = true;
+					hook2.RetractPole();
+					nextSlowTime = Time.time;
 				}
 
 				velocityAdd -= Time.deltaTime*useSpeed;
