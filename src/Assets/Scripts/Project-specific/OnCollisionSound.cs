@@ -25,11 +25,9 @@ public class OnCollisionSound : MonoBehaviour
 
 			nextSound = Time.time + 0.06f;
 			vol = ((vol - velocityThreshold) / velocityMaxVolume) + UnityEngine.Random.Range(-0.1f,0.1f);
-			float bk = 0.2f;
-			if(col.contacts[0].point.y < transform.position.y - bk){
+			float bottomMargin = 0.2f;
+			if(col.contacts[0].point.y < transform.position.y - bottomMargin){
 				vol *= 0.1f;
-			} else {
-
 			}
 			AudioManager.Instance.shortEffects.Play(clips, s => {
 				s.volume = vol * volume;
