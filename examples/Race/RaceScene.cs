@@ -85,7 +85,7 @@ public static class RaceScene {
 		timer.pos3 = Add<TextMesh>("Digit 3", Vector3.zero, timer.transform);
 		timer.posMid = Add<TextMesh>("Colon", Vector3.zero, timer.transform);
 		timer.restart = Add<TextMesh>("Restart", Vector3.zero, timer.transform);
-		timer.SetTex("0000");
+		timer.SetText("0000");
 		timer.posMid.text = ":";
 		timer.restart.text = "Escape: restart";
 	}

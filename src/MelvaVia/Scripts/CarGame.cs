@@ -279,8 +279,8 @@ public class CarGame : MonoBehaviour {
 		}
 		var timespan = TimeSpan.FromSeconds(time);
 		if (roundTimeTimeout < 0) {
-			if (timespan.Minutes > 0) { timer.SetTex("9999"); }
-			else { timer.SetTex(string.Format("{0:00}{1:000}", timespan.Seconds, timespan.Milliseconds).Substring(0,4)); }
+			if (timespan.Minutes > 0) { timer.SetText("9999"); }
+			else { timer.SetText(string.Format("{0:00}{1:000}", timespan.Seconds, timespan.Milliseconds).Substring(0,4)); }
 		}
 
 		if (Input.GetKeyDown(KeyCode.Escape)) {

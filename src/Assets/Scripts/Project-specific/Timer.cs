@@ -32,7 +32,7 @@ public class Timer : MonoBehaviour {
 		posMid.color = Color.Lerp(slowColor,normalColor,slowColorValue);
 	}
 
-	public void SetTex(string txt){
+	public void SetText(string txt){
 		pos0.text = txt.Substring(0,1);
 		pos1.text = txt.Substring(1,1);
 		pos2.text = txt.Substring(2,1);
